@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Colors;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
-using Autodesk.AutoCAD.GraphicsInterface;
 using ComponentModel = System.ComponentModel;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;

@@ -5,11 +5,9 @@ using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Internal;
-using Autodesk.AutoCAD.Publishing;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Colors;
-using Autodesk.AutoCAD.Geometry;
 
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 

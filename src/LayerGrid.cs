@@ -1,0 +1,198 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Autodesk.AutoCAD.LayerManager
+{
+	/// <summary>
+	/// The layer grid: each cell is painted by its column's painter; a click in an editable cell runs
+	/// the column's editor and writes the result through the property descriptor.
+	/// </summary>
+	internal class LayerGrid : DataGridView
+	{
+		private ThemedDataGridViewCellStyle themedCellStyle_;
+
+		public LayerGrid()
+		{
+			AutoGenerateColumns = false;
+			AllowUserToAddRows = false;
+			AllowUserToDeleteRows = false;
+			AllowUserToOrderColumns = true;
+			AllowUserToResizeRows = false;
+			RowHeadersVisible = false;
+			SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+			EditMode = DataGridViewEditMode.EditProgrammatically;
+			BackgroundColor = SystemColors.Window;
+			BorderStyle = BorderStyle.None;
+		}
+
+		public ThemedDataGridViewCellStyle ThemedCellStyle
+		{
+			get { return themedCellStyle_; }
+			set { themedCellStyle_ = value; Invalidate(); }
+		}
+
+		public int CurrentRowIndex { get { return null == CurrentCell ? -1 : CurrentCell.RowIndex; } }
+		public int CurrentColumnIndex { get { return null == CurrentCell ? -1 : CurrentCell.ColumnIndex; } }
+
+		internal CurrencyManager CurrencyManager
+		{
+			get { return null == DataSource ? null : (CurrencyManager)BindingContext[DataSource]; }
+		}
+
+		private LayerGridBaseColumn HitColumn(MouseEventArgs e, out int row)
+		{
+			HitTestInfo hit = HitTest(e.X, e.Y);
+			row = hit.RowIndex;
+			return hit.Type == DataGridViewHitTestType.Cell ? Columns[hit.ColumnIndex] as LayerGridBaseColumn : null;
+		}
+
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			int row;
+			LayerGridBaseColumn column = HitColumn(e, out row);
+			if (null == column || !column.OnMouseDown(e, CurrencyManager, row))
+				base.OnMouseDown(e);
+		}
+
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			int row;
+			LayerGridBaseColumn column = HitColumn(e, out row);
+			if (null == column || !column.OnMouseUp(e, CurrencyManager, row))
+				base.OnMouseUp(e);
+		}
+
+		// F2 renames the current row
+		protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.F2 && null != CurrentCell && null != Columns["Name"])
+			{
+				CurrentCell = this["Name", CurrentCell.RowIndex];
+				return BeginEdit(true);
+			}
+			return base.ProcessDataGridViewKey(e);
+		}
+
+		protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
+		{
+			base.OnEditingControlShowing(e);
+			LayerGridBaseColumn column = Columns[CurrentColumnIndex] as LayerGridBaseColumn;
+			if (null != column)
+				column.EditingControlShowing();
+		}
+
+		protected override void OnCellEndEdit(DataGridViewCellEventArgs e)
+		{
+			LayerGridBaseColumn column = Columns[e.ColumnIndex] as LayerGridBaseColumn;
+			if (null != column)
+				column.EditingControlHiding();
+			base.OnCellEndEdit(e);
+		}
+	}
+
+	internal class LayerGridBaseColumn : DataGridViewColumn
+	{
+		protected LayerViewManager mgr_;
+		private LayerPropertyPainter painter_;
+		private LayerPropertyEditor editor_;
+
+		public LayerGridBaseColumn(LayerViewManager mgr, string dataPropertyName, string headerText, LayerPropertyPainter painter, LayerPropertyEditor editor)
+			: base(new LayerGridTextCell(mgr))
+		{
+			mgr_ = mgr;
+			painter_ = painter;
+			editor_ = editor;
+			Name = dataPropertyName;
+			DataPropertyName = dataPropertyName;
+			HeaderCell = new LayerGridColumnHeaderCell();
+			HeaderText = headerText;
+			SortMode = DataGridViewColumnSortMode.Automatic;
+			ValueType = typeof(object);
+		}
+
+		public LayerPropertyPainter Painter { get { return painter_; } }
+
+		public new LayerGrid DataGridView { get { return (LayerGrid)base.DataGridView; } }
+
+		private PropertyDescriptor Descriptor { get { return DataGridView.CurrencyManager.GetItemProperties()[DataPropertyName]; } }
+
+		private AbstractRecord CurrentRecord { get { return (AbstractRecord)DataGridView.CurrencyManager.List[DataGridView.CurrentRowIndex]; } }
+
+		public object CurrentValue { get { return Descriptor.GetValue(CurrentRecord); } }
+
+		// Writes the value to the current row
+		public object ProposedValue
+		{
+			set
+			{
+				Descriptor.SetValue(CurrentRecord, value);
+				DataGridView.InvalidateRow(DataGridView.CurrentRowIndex);
+			}
+		}
+
+		public virtual bool OnMouseDown(MouseEventArgs e, CurrencyManager source, int rowNum)
+		{
+			if (null == editor_ || e.Button != MouseButtons.Left)
+				return false;
+			object value = Descriptor.GetValue(source.List[rowNum]);
+			if (DBNull.Value == value)
+				return false;		// does not apply to this row
+			DataGridView.CurrentCell = DataGridView[Index, rowNum];
+			if (editor_.Edit(DataGridView, ref value))
+				ProposedValue = value;
+			return true;
+		}
+
+		public virtual bool OnMouseUp(MouseEventArgs e, CurrencyManager source, int rowNum)
+		{
+			return false;
+		}
+
+		public virtual void PaintForeground(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush foreBrush)
+		{
+			AbstractRecord ar = (AbstractRecord)source.List[rowNum];
+			painter_.Paint(ar, source.GetItemProperties()[DataPropertyName].GetValue(ar), g, bounds, DataGridView.Font, foreBrush, SystemBrushes.GrayText);
+		}
+
+		public virtual void EditingControlShowing()
+		{
+		}
+
+		public virtual void EditingControlHiding()
+		{
+		}
+	}
+
+	internal class LayerGridTextCell : DataGridViewTextBoxCell
+	{
+		public LayerGridTextCell()
+		{
+		}
+
+		public LayerGridTextCell(LayerViewManager mgr)
+		{
+		}
+
+		public override Type EditType { get { return typeof(LayerGridTextBox); } }
+		public override Type ValueType { get { return typeof(object); } }
+
+		protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
+		{
+			base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts & ~DataGridViewPaintParts.ContentForeground);
+			LayerGridBaseColumn column = OwningColumn as LayerGridBaseColumn;
+			LayerGrid grid = DataGridView as LayerGrid;
+			if ((paintParts & DataGridViewPaintParts.ContentForeground) == 0 || null == column || null == grid || null == grid.CurrencyManager || rowIndex >= grid.CurrencyManager.Count)
+				return;
+			bool bSelected = (cellState & DataGridViewElementStates.Selected) != 0;
+			using (Brush brush = new SolidBrush(bSelected ? cellStyle.SelectionForeColor : cellStyle.ForeColor))
+				column.PaintForeground(graphics, new Rectangle(cellBounds.X + 1, cellBounds.Y, cellBounds.Width - 2, cellBounds.Height - 1), grid.CurrencyManager, rowIndex, brush);
+		}
+	}
+
+	// The editing control of the text columns (rename, description)
+	internal class LayerGridTextBox : DataGridViewTextBoxEditingControl
+	{
+	}
+}
