@@ -31,7 +31,14 @@ namespace Autodesk.AutoCAD.LayerManager
 			layerManager_ = new LayerManagerControl(this);
 			layerManager_.Dock = DockStyle.Fill;
 			panSplitArea_.Controls.Add(layerManager_);
+			Button close = new Button { Text = LocalResources.GetString("Close"), DialogResult = DialogResult.Cancel };
+			Button help = new Button { Text = LocalResources.GetString("Help") };
+			help.Click += (s, e) => helpProvider_.InvokeHelp();
+			FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, AutoSize = true };
+			buttons.Controls.AddRange(new Control[] { help, close });
 			Controls.Add(panSplitArea_);
+			Controls.Add(buttons);
+			CancelButton = close;
 
 			layerManager_.CheckExcessiveFilters(false, Application.DocumentManager.MdiActiveDocument);
 			layerManager_.Initialize(true);
