@@ -11,6 +11,7 @@ namespace Autodesk.AutoCAD.LayerManager
 	internal class FilterGrid : DataGridView
 	{
 		private int leftHitRegion_ = -1;
+		private Control editingControl_;
 
 		public FilterGrid()
 		{
@@ -76,8 +77,12 @@ namespace Autodesk.AutoCAD.LayerManager
 			}
 		}
 
+		// The control of the edit being shown (Mono sets the base property only after the event)
+		public new Control EditingControl { get { return editingControl_ ?? base.EditingControl; } }
+
 		protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
 		{
+			editingControl_ = e.Control;
 			base.OnEditingControlShowing(e);
 			((FilterGridBaseColumn)CurrentCell.OwningColumn).EditingControlShowing();
 		}
@@ -85,6 +90,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		protected override void OnCellEndEdit(DataGridViewCellEventArgs e)
 		{
 			((FilterGridBaseColumn)Columns[e.ColumnIndex]).EditingControlHiding();
+			editingControl_ = null;
 			base.OnCellEndEdit(e);
 		}
 	}

@@ -12,6 +12,7 @@ namespace Autodesk.AutoCAD.LayerManager
 	internal class LayerGrid : DataGridView
 	{
 		private ThemedDataGridViewCellStyle themedCellStyle_;
+		private Control editingControl_;
 
 		public LayerGrid()
 		{
@@ -75,8 +76,12 @@ namespace Autodesk.AutoCAD.LayerManager
 			return base.ProcessDataGridViewKey(e);
 		}
 
+		// The control of the edit being shown (Mono sets the base property only after the event)
+		public new Control EditingControl { get { return editingControl_ ?? base.EditingControl; } }
+
 		protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
 		{
+			editingControl_ = e.Control;
 			base.OnEditingControlShowing(e);
 			LayerGridBaseColumn column = Columns[CurrentColumnIndex] as LayerGridBaseColumn;
 			if (null != column)
@@ -88,6 +93,7 @@ namespace Autodesk.AutoCAD.LayerManager
 			LayerGridBaseColumn column = Columns[e.ColumnIndex] as LayerGridBaseColumn;
 			if (null != column)
 				column.EditingControlHiding();
+			editingControl_ = null;
 			base.OnCellEndEdit(e);
 		}
 	}
@@ -112,7 +118,8 @@ namespace Autodesk.AutoCAD.LayerManager
 			ValueType = typeof(object);
 		}
 
-		public LayerPropertyPainter Painter { get { return painter_; } }
+		public LayerPropertyPainter Painter { get { return painter_; } set { painter_ = value; } }
+		public LayerPropertyEditor Editor { set { editor_ = value; } }
 
 		public new LayerGrid DataGridView { get { return (LayerGrid)base.DataGridView; } }
 
@@ -165,7 +172,8 @@ namespace Autodesk.AutoCAD.LayerManager
 		}
 	}
 
-	internal class LayerGridTextCell : DataGridViewTextBoxCell
+	// The cell of every layer grid column; its column's painter draws the content
+	internal class LayerGridTextCell : DataGridViewCell
 	{
 		public LayerGridTextCell()
 		{
@@ -177,15 +185,22 @@ namespace Autodesk.AutoCAD.LayerManager
 
 		public override Type EditType { get { return typeof(LayerGridTextBox); } }
 		public override Type ValueType { get { return typeof(object); } }
+		public override Type FormattedValueType { get { return typeof(string); } }
 
 		protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
 		{
-			base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts & ~DataGridViewPaintParts.ContentForeground);
+			bool bSelected = (cellState & DataGridViewElementStates.Selected) != 0;
+			if ((paintParts & DataGridViewPaintParts.Background) != 0)
+			{
+				using (Brush back = new SolidBrush(bSelected ? cellStyle.SelectionBackColor : cellStyle.BackColor))
+					graphics.FillRectangle(back, cellBounds);
+			}
+			if ((paintParts & DataGridViewPaintParts.Border) != 0)
+				PaintBorder(graphics, clipBounds, cellBounds, cellStyle, advancedBorderStyle);
 			LayerGridBaseColumn column = OwningColumn as LayerGridBaseColumn;
 			LayerGrid grid = DataGridView as LayerGrid;
 			if ((paintParts & DataGridViewPaintParts.ContentForeground) == 0 || null == column || null == grid || null == grid.CurrencyManager || rowIndex >= grid.CurrencyManager.Count)
 				return;
-			bool bSelected = (cellState & DataGridViewElementStates.Selected) != 0;
 			using (Brush brush = new SolidBrush(bSelected ? cellStyle.SelectionForeColor : cellStyle.ForeColor))
 				column.PaintForeground(graphics, new Rectangle(cellBounds.X + 1, cellBounds.Y, cellBounds.Width - 2, cellBounds.Height - 1), grid.CurrencyManager, rowIndex, brush);
 		}

@@ -158,15 +158,12 @@ namespace Autodesk.AutoCAD.LayerManager
 		private void CreateColumns()
 		{
 			LayerViewManager m = mgr_;
-			bool bPlotStyleFixed = m.CurrentDatabase.PlotStyleMode;
 			IconPropertyPainter on = new IconPropertyPainter(icons_, kIconOn, kIconOff, kIconNull);
 			IconPropertyPainter frozen = new IconPropertyPainter(icons_, kIconFrozen, kIconThawed, kIconNull);
 			IconPropertyPainter locked = new IconPropertyPainter(icons_, kIconLocked, kIconUnlocked, kIconNull);
 			TextPropertyPainter text = new TextPropertyPainter(false);
-			TextPropertyPainter plotStyleText = new TextPropertyPainter(bPlotStyleFixed);
 			LineWeightPropertyPainter lineWeight = new LineWeightPropertyPainter();
 			TriStatePropertyEditor toggle = new TriStatePropertyEditor();
-			LayerPropertyEditor plotStyle = bPlotStyleFixed ? (LayerPropertyEditor)new ReadOnlyPropertyEditor() : new PlotStylePropertyEditor();
 
 			grid_.Columns.AddRange(new DataGridViewColumn[] {
 				new LayerGridUsedColumn(m, "IsUsed", S("ColStatus"), new StatusIconPropertyPainter(icons_,
@@ -180,7 +177,7 @@ namespace Autodesk.AutoCAD.LayerManager
 				new LayerGridBaseColumn(m, "LinetypeName", S("ColLinetype"), text, new LinetypePropertyEditor(m.LinetypeCache)),
 				new LayerGridBaseColumn(m, "LineWeight", S("ColLineweight"), lineWeight, new LineWeightPropertyEditor()),
 				new LayerGridBaseColumn(m, "Transparency", S("ColTransparency"), text, new TransparencyPropertyEditor()),
-				new LayerGridBaseColumn(m, "PlotStyleName", S("ColPlotStyle"), plotStyleText, plotStyle),
+				new LayerGridBaseColumn(m, "PlotStyleName", S("ColPlotStyle"), text, null),
 				new LayerGridBaseColumn(m, "IsPlottable", S("ColPlot"), new PlottablePropertyPainter(icons_, kIconPlot, kIconNoPlot, kIconNull, kIconDefpoints), toggle),
 				new LayerGridBaseColumn(m, "ViewportVisibilityDefault", S("ColNewVpFreeze"), frozen, toggle),
 				new LayerGridBaseColumn(m, "ViewportVisibilityCurrent", S("ColVpFreeze"), frozen, toggle),
@@ -188,7 +185,7 @@ namespace Autodesk.AutoCAD.LayerManager
 				new LayerGridBaseColumn(m, "ViewportLinetypeName", S("ColVpLinetype"), text, new LinetypePropertyEditor(m.LinetypeCache)),
 				new LayerGridBaseColumn(m, "ViewportLineWeight", S("ColVpLineweight"), lineWeight, new LineWeightPropertyEditor()),
 				new LayerGridBaseColumn(m, "ViewportTransparency", S("ColVpTransparency"), text, new TransparencyPropertyEditor()),
-				new LayerGridBaseColumn(m, "ViewportPlotStyleName", S("ColVpPlotStyle"), plotStyleText, plotStyle),
+				new LayerGridBaseColumn(m, "ViewportPlotStyleName", S("ColVpPlotStyle"), text, null),
 				new LayerGridTextColumn(m, "Description", S("ColDescription"), text),
 				new LayerGridBaseColumn(m, "FillColumn", "", new FillColumnPropertyPainter(), null) });
 
@@ -199,6 +196,18 @@ namespace Autodesk.AutoCAD.LayerManager
 			}
 			grid_.Columns["FillColumn"].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 			grid_.Columns["FillColumn"].SortMode = DataGridViewColumnSortMode.NotSortable;
+		}
+
+		// Plot styles are fixed with colour-dependent plot styles (PSTYLEMODE 1)
+		private void ApplyPlotStyleMode()
+		{
+			bool bPlotStyleFixed = mgr_.CurrentDatabase.PlotStyleMode;
+			foreach (string name in new[] { "PlotStyleName", "ViewportPlotStyleName" })
+			{
+				LayerGridBaseColumn column = (LayerGridBaseColumn)grid_.Columns[name];
+				column.Painter = new TextPropertyPainter(bPlotStyleFixed);
+				column.Editor = bPlotStyleFixed ? (LayerPropertyEditor)new ReadOnlyPropertyEditor() : new PlotStylePropertyEditor();
+			}
 		}
 
 		// Viewport columns show in a layout (New VP Freeze) or a layout viewport (the others)
@@ -252,6 +261,7 @@ namespace Autodesk.AutoCAD.LayerManager
 			if (null != r)
 				Restore(r);
 			ApplyViewportColumns();
+			ApplyPlotStyleMode();
 			if (bSelectCurrent)
 				SelectDefaultLayer();
 		}

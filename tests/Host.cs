@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -47,6 +48,40 @@ static class Host
 			Console.SetOut(old);
 		}
 		return output.ToString();
+	}
+
+	// A mouse click on the named layer's cell, as the grid receives it; returns what was piped
+	public static string Click(string layer, string column, int clicks = 1)
+	{
+		LayerGrid grid = Palette.Grid;
+		int row = Array.IndexOf(Names(Palette), layer);
+		grid.FirstDisplayedScrollingColumnIndex = grid.Columns[column].Index;
+		System.Windows.Forms.Application.DoEvents();
+		Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns[column].Index, row, false);
+		var e = new MouseEventArgs(MouseButtons.Left, clicks, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+		return Do(() =>
+		{
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { e });
+			typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { e });
+		});
+	}
+
+	// Runs the action as part of a command; returns what the command line printed
+	public static string Do(Action action)
+	{
+		TextWriter old = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try
+		{
+			action();
+			AcadHost.Program.Execute("");
+		}
+		finally
+		{
+			Console.SetOut(old);
+		}
+		return output.ToString().Replace("Command: \n", "").Replace("Command: ", "").Replace("\r", "");
 	}
 
 	// The answer to the next prompt
