@@ -16,6 +16,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		public FilterGrid()
 		{
 			AutoGenerateColumns = false;
+			AllowUserToAddRows = false;		// the dialog keeps an empty row last
 			RowHeadersVisible = false;
 			EditMode = DataGridViewEditMode.EditOnEnter;
 			SelectionMode = DataGridViewSelectionMode.CellSelect;
@@ -39,14 +40,13 @@ namespace Autodesk.AutoCAD.LayerManager
 			base.OnKeyDown(e);
 		}
 
-		// Marks an empty row (not the one being added) and removes it once the edit is over
+		// Marks an empty row (not the last one) and removes it once the edit is over
 		public void DeleteEmptyRow()
 		{
 			FilterView view = View;
-			for (int i = 0; i < view.Count; i++)
+			for (int i = 0; i < view.Count - 1; i++)
 			{
-				FilterComponent fc = (FilterComponent)view[i];
-				if (fc.IsEmpty && fc != view.PendingItem)
+				if (((FilterComponent)view[i]).IsEmpty)
 					view.ItemToBeRemoved = i;
 			}
 			if (view.ItemToBeRemoved < 0)
@@ -148,10 +148,8 @@ namespace Autodesk.AutoCAD.LayerManager
 	}
 
 	// Paints its value through the column's painter; values are committed by the column only
-	internal class FilterGridBaseCell : DataGridViewTextBoxCell
+	internal class FilterGridBaseCell : LayerGridTextCell
 	{
-		public override Type ValueType { get { return typeof(object); } }
-
 		public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
 		{
 			return GetValue(RowIndex);
@@ -159,7 +157,7 @@ namespace Autodesk.AutoCAD.LayerManager
 
 		protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex, DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle, DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
 		{
-			base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts & ~DataGridViewPaintParts.ContentForeground);
+			base.Paint(graphics, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts);
 			if ((paintParts & DataGridViewPaintParts.ContentForeground) != 0 && null != value)
 			{
 				bool bSelected = (cellState & DataGridViewElementStates.Selected) != 0;

@@ -37,7 +37,13 @@ namespace Autodesk.AutoCAD.LayerManager
 				new FilterGridIconColumn(icons, "IsFrozen", LocalResources.GetString("ColFreeze"), frozen),
 				new FilterGridIconColumn(icons, "IsLocked", LocalResources.GetString("ColLock"), locked) });
 			grid_.Columns["Name"].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+			view_.Add(new FilterComponent(mgr));
 			grid_.DataSource = view_;
+			view_.ListChanged += (s, e) =>
+			{
+				if (!view_.HasEmptyRow)
+					view_.Add(new FilterComponent(mgr_));
+			};
 
 			Label label = new Label { Text = LocalResources.GetString("FilterName"), AutoSize = true, Dock = DockStyle.Top };
 			name_.Dock = DockStyle.Top;

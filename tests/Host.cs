@@ -20,6 +20,11 @@ static class Host
 	public static void Start(string drawing = "sample.dwg.txt")
 	{
 		Environment.SetEnvironmentVariable("ACAD_PROFILE", Path.GetTempFileName());
+		if (null != PaletteSet)
+		{
+			Palette.ClearQuickFilter();
+			Palette.Tree.SelectedNode = Palette.Tree.Nodes[0];
+		}
 		foreach (var v in new[] { "TILEMODE", "LAYERDLGMODE", "PSTYLEMODE" })
 			AcadApp.SetSystemVariable(v, 1);
 		AcadApp.SetSystemVariable("CVPORT", 2);

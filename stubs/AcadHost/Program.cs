@@ -43,14 +43,20 @@ namespace AcadHost
 			var timer = new System.Windows.Forms.Timer { Interval = 50 };
 			timer.Tick += (s, e) =>
 			{
-				string line;
-				if (bBusy_ || !CommandLine.Typed.TryTake(out line))
+				if (System.Windows.Forms.Application.OpenForms.Cast<Form>().Any(f => f.Modal))
+					return;		// no command line while a modal dialog shows
+				string line = null;
+				if (!bBusy_ && CommandLine.Pending.Count > 0)
+					line = CommandLine.Pending.Dequeue();
+				if (bBusy_ || (null == line && !CommandLine.Typed.TryTake(out line)))
 				{
 					if (CommandLine.Typed.IsCompleted && !bBusy_)
-						Execute("QUIT");
-					return;
+						line = "QUIT";
+					else
+						return;
 				}
-				Execute(line);
+				if (!Execute(line))
+					timer.Stop();
 			};
 			timer.Start();
 			System.Windows.Forms.Application.Run(main_);
