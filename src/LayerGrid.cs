@@ -46,11 +46,19 @@ namespace Autodesk.AutoCAD.LayerManager
 		{
 			HitTestInfo hit = HitTest(e.X, e.Y);
 			row = hit.RowIndex;
-			return hit.Type == DataGridViewHitTestType.Cell ? Columns[hit.ColumnIndex] as LayerGridBaseColumn : null;
+			bool bEdit = hit.Type == DataGridViewHitTestType.Cell && e.Button == MouseButtons.Left;
+			return bEdit ? Columns[hit.ColumnIndex] as LayerGridBaseColumn : null;
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			if (e.Button == MouseButtons.Right)
+			{
+				// The row menu acts on the selection: keep it (Mono's grid would select one row)
+				HitTestInfo hit = HitTest(e.X, e.Y);
+				OnCellMouseClick(new DataGridViewCellMouseEventArgs(hit.ColumnIndex, hit.RowIndex, e.X, e.Y, e));
+				return;
+			}
 			int row;
 			LayerGridBaseColumn column = HitColumn(e, out row);
 			if (null == column || !column.OnMouseDown(e, CurrencyManager, row))
@@ -61,7 +69,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		{
 			int row;
 			LayerGridBaseColumn column = HitColumn(e, out row);
-			if (null == column || !column.OnMouseUp(e, CurrencyManager, row))
+			if (e.Button != MouseButtons.Right && (null == column || !column.OnMouseUp(e, CurrencyManager, row)))
 				base.OnMouseUp(e);
 		}
 

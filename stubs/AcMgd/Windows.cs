@@ -33,9 +33,20 @@ namespace Autodesk.AutoCAD.Windows
 	{
 		private readonly Form form_ = new Form { FormBorderStyle = FormBorderStyle.SizableToolWindow, ShowInTaskbar = false, StartPosition = FormStartPosition.Manual };
 
+		private static readonly RectangleConverter bounds_ = new RectangleConverter();
+
+		/// <summary>Keeps its size and place in the profile under its Guid, as AutoCAD does.</summary>
 		public PaletteSet(string name, Guid toolId)
 		{
 			form_.Text = name;
+			string section = "PaletteSets/" + toolId.ToString("B");
+			string bounds = (string)Application.UserConfigurationManager.OpenCurrentProfile().OpenSubsection(section).ReadProperty("Bounds", "");
+			if (bounds.Length > 0)
+				form_.Bounds = (Rectangle)bounds_.ConvertFromInvariantString(bounds);
+			EventHandler save = (s, e) => Application.UserConfigurationManager.OpenCurrentProfile().OpenSubsection(section)
+				.WriteProperty("Bounds", bounds_.ConvertToInvariantString(form_.Bounds));
+			form_.LocationChanged += save;
+			form_.SizeChanged += save;
 			form_.FormClosing += (s, e) =>
 			{
 				if (e.CloseReason != CloseReason.UserClosing)
