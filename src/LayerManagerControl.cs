@@ -440,16 +440,18 @@ namespace Autodesk.AutoCAD.LayerManager
 				section.WriteProperty("Splitter", split_.SplitterDistance);
 				return;
 			}
+			List<DataGridViewColumn> order = new List<DataGridViewColumn>();
 			foreach (string[] item in ((string)section.ReadProperty("Columns", "")).Split(';')
 				.Where(s => s.Length > 0).Select(s => s.Split(',')).OrderBy(item => int.Parse(item[1])))
 			{
 				DataGridViewColumn column = grid_.Columns[item[0]];
 				if (null == column)
 					continue;
-				column.DisplayIndex = int.Parse(item[1]);
+				order.Add(column);
 				column.Visible = bool.Parse(item[2]);
 				column.Width = int.Parse(item[3]);
 			}
+			SetDisplayOrder(order);
 			int distance = (int)section.ReadProperty("Splitter", split_.SplitterDistance);
 			split_.SplitterDistance = Math.Max(split_.Panel1MinSize, Math.Min(distance, split_.Width - split_.Panel2MinSize - split_.SplitterWidth));
 			ApplyViewportColumns();
@@ -671,15 +673,23 @@ namespace Autodesk.AutoCAD.LayerManager
 			}
 		}
 
-		// Order and visibility as the Customize dialog lists them
+		// Order and visibility as the Customize dialog lists them; the items it disables keep theirs
 		internal void ApplyColumns(ListView list)
 		{
-			int displayIndex = 0;
 			foreach (CustomizeColumnsItem item in list.Items)
+				grid_.Columns[item.columnName].Visible = item.Disable() ? item.initVisible : item.Checked;
+			SetDisplayOrder(list.Items.Cast<CustomizeColumnsItem>().Select(item => grid_.Columns[item.columnName]).ToList());
+		}
+
+		// Puts these columns first, in this order. Mono's grid puts a column moved onto the index of
+		// one with a lower column index after it: that one then goes to the end, freeing the place.
+		internal void SetDisplayOrder(IList<DataGridViewColumn> order)
+		{
+			for (int i = 0; i < order.Count; i++)
 			{
-				DataGridViewColumn column = grid_.Columns[item.columnName];
-				column.DisplayIndex = displayIndex++;
-				column.Visible = item.Checked;
+				order[i].DisplayIndex = i;
+				if (order[i].DisplayIndex != i)
+					grid_.Columns.Cast<DataGridViewColumn>().First(c => c.DisplayIndex == i).DisplayIndex = grid_.Columns.Count - 1;
 			}
 		}
 		#endregion

@@ -23,6 +23,10 @@ static class Host
 		if (null != PaletteSet)
 		{
 			Palette.ClearQuickFilter();
+			Palette.LayerViewManager.SortProperty = null;
+			foreach (DataGridViewColumn column in Palette.Grid.Columns)
+				column.Visible = true;
+			Palette.SetDisplayOrder(Palette.Grid.Columns.Cast<DataGridViewColumn>().ToList());
 			Palette.Tree.SelectedNode = Palette.Tree.Nodes[0];
 		}
 		foreach (var v in new[] { "TILEMODE", "LAYERDLGMODE", "PSTYLEMODE" })
