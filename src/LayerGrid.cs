@@ -34,6 +34,8 @@ namespace Autodesk.AutoCAD.LayerManager
 			set { themedCellStyle_ = value; Invalidate(); }
 		}
 
+		public ContextMenuStrip HeaderMenu { get; set; }
+
 		public int CurrentRowIndex { get { return null == CurrentCell ? -1 : CurrentCell.RowIndex; } }
 		public int CurrentColumnIndex { get { return null == CurrentCell ? -1 : CurrentCell.ColumnIndex; } }
 
@@ -52,11 +54,14 @@ namespace Autodesk.AutoCAD.LayerManager
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			HitTestInfo hit = HitTest(e.X, e.Y);
 			if (e.Button == MouseButtons.Right)
 			{
-				// The row menu acts on the selection: keep it (Mono's grid would select one row)
-				HitTestInfo hit = HitTest(e.X, e.Y);
-				OnCellMouseClick(new DataGridViewCellMouseEventArgs(hit.ColumnIndex, hit.RowIndex, e.X, e.Y, e));
+				// The menus act on the selection: keep it (Mono's grid would select one row, or sort)
+				if (hit.Type == DataGridViewHitTestType.Cell)
+					OnCellMouseClick(new DataGridViewCellMouseEventArgs(hit.ColumnIndex, hit.RowIndex, e.X, e.Y, e));
+				else if (hit.Type == DataGridViewHitTestType.ColumnHeader && null != HeaderMenu)
+					HeaderMenu.Show(this, e.Location);
 				return;
 			}
 			int row;
@@ -71,6 +76,12 @@ namespace Autodesk.AutoCAD.LayerManager
 			LayerGridBaseColumn column = HitColumn(e, out row);
 			if (e.Button != MouseButtons.Right && (null == column || !column.OnMouseUp(e, CurrencyManager, row)))
 				base.OnMouseUp(e);
+		}
+
+		protected override void OnMouseClick(MouseEventArgs e)
+		{
+			if (e.Button != MouseButtons.Right)
+				base.OnMouseClick(e);
 		}
 
 		// F2 renames the current row

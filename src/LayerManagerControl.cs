@@ -99,6 +99,7 @@ namespace Autodesk.AutoCAD.LayerManager
 			grid_.SelectionChanged += (s, e) => UpdateUI();
 			grid_.CellDoubleClick += Grid_CellDoubleClick;
 			grid_.CellMouseClick += Grid_CellMouseClick;
+			grid_.HeaderMenu = headerMenu_;
 
 			split_.Dock = DockStyle.Fill;
 			split_.FixedPanel = FixedPanel.Panel1;
@@ -533,13 +534,8 @@ namespace Autodesk.AutoCAD.LayerManager
 
 		private void Grid_CellMouseClick(object sender, DataGridViewCellMouseEventArgs e)
 		{
-			if (e.Button != MouseButtons.Right)
+			if (e.Button != MouseButtons.Right || e.RowIndex < 0)
 				return;
-			if (e.RowIndex < 0)
-			{
-				headerMenu_.Show(Cursor.Position);
-				return;
-			}
 			if (!grid_.Rows[e.RowIndex].Selected)
 			{
 				grid_.ClearSelection();
