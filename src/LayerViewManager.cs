@@ -113,8 +113,6 @@ namespace Autodesk.AutoCAD.LayerManager
 			}
 		}
 
-		public IEnumerable<LayerFilterProxy> FilterProxies { get { return proxies_.Values.Cast<LayerFilterProxy>(); } }
-
 		public LayerFilterProxy FindFilter(string name)
 		{
 			return proxies_[name] as LayerFilterProxy;

@@ -13,16 +13,6 @@ namespace Autodesk.AutoCAD.LayerManager
 			item_ = item;
 		}
 
-		public string Text
-		{
-			get { return item_.Text; }
-		}
-
-		public bool IsEnabled
-		{
-			get { return item_.Enabled; }
-		}
-
 		public void PerformClick()
 		{
 			item_.PerformClick();
