@@ -41,7 +41,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		private LayerViewManager mgr_;
 		private ImageList icons_ = new ImageList();
 		private ToolStrip toolStrip_ = new ToolStrip();
-		private ToolStripTextBox searchBox_ = new ToolStripTextBox();
+		private TextBox searchBox_ = new TextBox();
 		private SplitContainer split_ = new SplitContainer();
 		private TreeView tree_ = new TreeView();
 		private LayerGrid grid_ = new LayerGrid();
@@ -66,8 +66,6 @@ namespace Autodesk.AutoCAD.LayerManager
 			setCurrent_ = AddItem(toolStrip_.Items, "SetCurrent", SetCurrent, OnUpdateOneLayerSelected);
 			toolStrip_.Items.Add(new ToolStripSeparator());
 			AddItem(toolStrip_.Items, "NewPropertyFilter", NewPropertyFilter, null);
-			toolStrip_.Items.Add(new ToolStripSeparator());
-			toolStrip_.Items.Add(searchBox_);
 			searchBox_.TextChanged += (s, e) => mgr_.QuickFilter = searchBox_.Text;
 
 			AddItem(rowMenu_.Items, "SetCurrent", SetCurrent, OnUpdateOneLayerSelected);
@@ -104,6 +102,8 @@ namespace Autodesk.AutoCAD.LayerManager
 			split_.Dock = DockStyle.Fill;
 			split_.FixedPanel = FixedPanel.Panel1;
 			split_.Panel1.Controls.Add(tree_);
+			searchBox_.Dock = DockStyle.Top;		// the quick filter, above the tree (Mono lays a tool strip text box out at no width)
+			split_.Panel1.Controls.Add(searchBox_);
 			split_.Panel2.Controls.Add(grid_);
 			toolStrip_.Dock = DockStyle.Top;
 			Controls.Add(split_);
@@ -118,7 +118,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		internal LayerGrid Grid { get { return grid_; } }
 		internal TreeView Tree { get { return tree_; } }
 		internal ToolStrip ToolStrip { get { return toolStrip_; } }
-		internal ToolStripTextBox SearchBox { get { return searchBox_; } }
+		internal TextBox SearchBox { get { return searchBox_; } }
 
 		public bool IsFullyVisible
 		{
@@ -463,7 +463,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		internal void CreateRibbonToolBar(out RibbonForm searchBox, out RibbonToolBarButton newLayer,
 			out RibbonToolBarButton newLayerVpFrozen, out RibbonToolBarButton deleteLayer, out RibbonToolBarButton setCurrent)
 		{
-			searchBox = new RibbonForm(searchBox_.Control.Handle);
+			searchBox = new RibbonForm(searchBox_.Handle);
 			newLayer = new RibbonToolBarButton(newLayer_);
 			newLayerVpFrozen = new RibbonToolBarButton(newLayerVpFrozen_);
 			deleteLayer = new RibbonToolBarButton(deleteLayer_);
