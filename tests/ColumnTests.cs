@@ -38,12 +38,13 @@ public class ColumnTests
 			Assert.False(list.Items[8].Checked);		// Transparency
 			list.Items[1].Checked = false;			// Name: always shown
 			list.Items[9].Checked = false;			// Plot Style
-			list.Items[4].Selected = true;			// Lock up above Freeze
+			list.Items[4].Selected = true;			// Lock up above Freeze and On
+			Click(dialog, "Button_MoveUp");
 			Click(dialog, "Button_MoveUp");
 			return DialogResult.OK;
 		});
 		palette.CustomizeColumns();
-		Assert.Equal(new[] { "IsUsed", "Name", "IsOn", "IsLocked", "IsFrozen", "Color", "LinetypeName", "LineWeight", "IsPlottable", "Description", "FillColumn" },
+		Assert.Equal(new[] { "IsUsed", "Name", "IsLocked", "IsOn", "IsFrozen", "Color", "LinetypeName", "LineWeight", "IsPlottable", "Description", "FillColumn" },
 			Shown(palette));
 	}
 
