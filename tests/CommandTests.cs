@@ -35,7 +35,7 @@ public class CommandTests
 	}
 
 	[Fact]
-	public void PlusLayerOpensThePaletteOnTheFilterNamed()
+	public void PlusLayerOpensThePaletteOnTheFilterNamedAndRefusesAnUnknownOne()
 	{
 		Host.Start();
 		Host.Type("unused");
@@ -48,14 +48,9 @@ public class CommandTests
 		Host.Type("");
 		Host.Run("+LAYER");
 		Assert.Equal("All", Host.Palette.LayerViewManager.CurrentFilterProxy.Name);
-	}
 
-	[Fact]
-	public void PlusLayerRefusesAnUnknownFilter()
-	{
-		Host.Start();
 		Host.Type("Roofs");
-		string output = Host.Run("LAYERCLOSE", "+LAYER");
+		output = Host.Run("LAYERCLOSE", "+LAYER");
 		Assert.Contains("Invalid filter name.", output);
 		Assert.False(Host.PaletteSet.Visible);
 	}
