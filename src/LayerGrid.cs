@@ -95,6 +95,13 @@ namespace Autodesk.AutoCAD.LayerManager
 			return base.ProcessDataGridViewKey(e);
 		}
 
+		// Only the text columns edit in place (Mono's grid begins an edit on a click on the current cell)
+		protected override void OnCellBeginEdit(DataGridViewCellCancelEventArgs e)
+		{
+			e.Cancel = !(Columns[e.ColumnIndex] is LayerGridTextColumn);
+			base.OnCellBeginEdit(e);
+		}
+
 		// The control of the edit being shown (Mono sets the base property only after the event)
 		public new Control EditingControl { get { return editingControl_ ?? base.EditingControl; } }
 

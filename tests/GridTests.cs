@@ -30,6 +30,15 @@ public class GridTests
 	}
 
 	[Fact]
+	public void ASecondClickOnAStatusCellBeginsNoEdit()
+	{
+		Palette();
+		Host.Click("Doors", "IsUsed");
+		Host.Click("Doors", "IsUsed");
+		Assert.False(Host.Palette.Grid.IsCurrentCellInEditMode);
+	}
+
+	[Fact]
 	public void DialogColumnsTakeTheChosenValue()
 	{
 		Palette("PSTYLEMODE 0");

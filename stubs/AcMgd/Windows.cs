@@ -102,7 +102,8 @@ namespace Autodesk.AutoCAD.Windows
 		}
 	}
 
-	/// <summary>The plain dialog behind each stand-in property dialog: one input, OK and Cancel.</summary>
+	/// <summary>The plain dialog behind each stand-in property dialog: one input, OK and Cancel. As AutoCAD's
+	/// dialogs return only a value they offer, OK keeps it open while the input is not one.</summary>
 	public class StandInDialog : Form
 	{
 		protected readonly ComboBox input_ = new ComboBox { Dock = DockStyle.Top };
@@ -118,7 +119,10 @@ namespace Autodesk.AutoCAD.Windows
 			ClientSize = new Size(260, 90);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			StartPosition = FormStartPosition.CenterParent;
+			FormClosing += (s, e) => e.Cancel = DialogResult == DialogResult.OK && !IsValid;
 		}
+
+		protected virtual bool IsValid => true;
 
 		public bool IncludeByBlockByLayer { get; set; }
 	}
@@ -134,6 +138,8 @@ namespace Autodesk.AutoCAD.Windows
 				.Where(lw => IncludeByBlockByLayer || lw >= 0 || lw == LineWeight.ByLineWeightDefault)
 				.Select(lw => converter_.ConvertToInvariantString(lw)).Distinct().ToArray());
 		}
+
+		protected override bool IsValid => input_.Items.Contains(input_.Text);
 
 		public LineWeight LineWeight
 		{
@@ -157,6 +163,8 @@ namespace Autodesk.AutoCAD.Windows
 			input_.Items.AddRange(Db.LinetypeTable.Select(id => (object)((SymbolTableRecord)id.Open(OpenMode.ForRead)).Name).ToArray());
 		}
 
+		protected override bool IsValid => Db.LinetypeTable.Has(input_.Text);
+
 		public ObjectId Linetype
 		{
 			get { return Db.LinetypeTable[input_.Text]; }
@@ -171,6 +179,7 @@ namespace Autodesk.AutoCAD.Windows
 
 		public ColorDialog() : base("Select Color (index 1-255)") { }
 		public void SetDialogTabs(ColorTabs tabs) { }
+		protected override bool IsValid => short.TryParse(input_.Text, out short index) && index >= 1 && index <= 255;
 
 		public Colors.Color Color
 		{
@@ -182,6 +191,7 @@ namespace Autodesk.AutoCAD.Windows
 	public class LayerTransparencyDialog : StandInDialog
 	{
 		public LayerTransparencyDialog() : base("Layer Transparency (0-90)") { }
+		protected override bool IsValid => uint.TryParse(input_.Text, out uint percent) && percent <= 90;
 		public uint Percent { get { return uint.Parse(input_.Text); } set { input_.Text = value.ToString(); } }
 	}
 }
