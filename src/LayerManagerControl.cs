@@ -75,8 +75,6 @@ namespace Autodesk.AutoCAD.LayerManager
 			rowMenu_.Items.Add(new ToolStripSeparator());
 			AddItem(rowMenu_.Items, "IsolateLayers", IsolateLayers, OnUpdateLayersSelected);
 			AddItem(rowMenu_.Items, "MergeLayers", MergeLayers, OnUpdateLayersSelected);
-			rowMenu_.Items.Add(new ToolStripSeparator());
-			AddItem(rowMenu_.Items, "SelectAll", () => grid_.SelectAll(), null);
 			AddItem(headerMenu_.Items, "CustomizeColumns", CustomizeColumns, null);
 			AddItem(treeMenu_.Items, "NewPropertyFilter", NewPropertyFilter, null);
 			AddItem(treeMenu_.Items, "RenameFilter", () => tree_.SelectedNode.BeginEdit(),
