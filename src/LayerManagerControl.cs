@@ -49,6 +49,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		private ContextMenuStrip headerMenu_ = new ContextMenuStrip();
 		private ContextMenuStrip treeMenu_ = new ContextMenuStrip();
 		private Dictionary<ToolStripItem, Action<UpdateUIEventArgs>> updaters_ = new Dictionary<ToolStripItem, Action<UpdateUIEventArgs>>();
+		private HashSet<DataGridViewColumn> hiddenOutsideLayout_ = new HashSet<DataGridViewColumn>();
 		private ToolStripItem newLayer_, newLayerVpFrozen_, deleteLayer_, setCurrent_;
 		private bool bFullyVisible_, bUpdatePending_, bPendingSelectCurrent_, bShowingFilter_;
 		#endregion
@@ -209,14 +210,25 @@ namespace Autodesk.AutoCAD.LayerManager
 			}
 		}
 
-		// Viewport columns show in a layout (New VP Freeze) or a layout viewport (the others)
+		// Viewport columns show in a layout (New VP Freeze) or a layout viewport (the others), as the
+		// user left them; those hidden outside one show again there
 		private void ApplyViewportColumns()
 		{
 			foreach (DataGridViewColumn column in grid_.Columns)
 			{
-				if (column.Name.StartsWith("Viewport"))
-					column.Visible = column.Name == "ViewportVisibilityDefault" ? !Tilemode : 0 != mgr_.Viewport;
+				if (!column.Name.StartsWith("Viewport"))
+					continue;
+				bool bApplies = column.Name == "ViewportVisibilityDefault" ? !Tilemode : 0 != mgr_.Viewport;
+				if (!bApplies && column.Visible)
+					hiddenOutsideLayout_.Add(column);
+				column.Visible = bApplies && (hiddenOutsideLayout_.Remove(column) || column.Visible);
 			}
+		}
+
+		// The user's choice: shown, or hidden only for want of a layout
+		private bool IsChosen(DataGridViewColumn column)
+		{
+			return column.Visible || hiddenOutsideLayout_.Contains(column);
 		}
 
 		public void SyncTheme()
@@ -435,7 +447,7 @@ namespace Autodesk.AutoCAD.LayerManager
 			if (bSave)
 			{
 				section.WriteProperty("Columns", string.Join(";", grid_.Columns.Cast<DataGridViewColumn>()
-					.Select(c => c.Name + "," + c.DisplayIndex + "," + c.Visible + "," + c.Width)));
+					.Select(c => c.Name + "," + c.DisplayIndex + "," + IsChosen(c) + "," + c.Width)));
 				section.WriteProperty("Splitter", split_.SplitterDistance);
 				return;
 			}
@@ -447,6 +459,7 @@ namespace Autodesk.AutoCAD.LayerManager
 				if (null == column)
 					continue;
 				order.Add(column);
+				hiddenOutsideLayout_.Remove(column);
 				column.Visible = bool.Parse(item[2]);
 				column.Width = int.Parse(item[3]);
 			}
@@ -650,9 +663,9 @@ namespace Autodesk.AutoCAD.LayerManager
 				foreach (DataGridViewColumn column in grid_.Columns.Cast<DataGridViewColumn>()
 					.Where(c => c.Name != "FillColumn").OrderBy(c => c.DisplayIndex))
 				{
-					CustomizeColumnsItem item = new CustomizeColumnsItem(column.Name, column.HeaderText, column.Visible);
+					CustomizeColumnsItem item = new CustomizeColumnsItem(column.Name, column.HeaderText, IsChosen(column));
 					dlg.LayerColumnListView.Items.Add(item);
-					item.Checked = column.Visible;
+					item.Checked = item.initVisible;
 				}
 				host_.KeepFocus = true;
 				try
@@ -671,8 +684,12 @@ namespace Autodesk.AutoCAD.LayerManager
 		internal void ApplyColumns(ListView list)
 		{
 			foreach (CustomizeColumnsItem item in list.Items)
+			{
+				hiddenOutsideLayout_.Remove(grid_.Columns[item.columnName]);
 				grid_.Columns[item.columnName].Visible = item.Disable() ? item.initVisible : item.Checked;
+			}
 			SetDisplayOrder(list.Items.Cast<CustomizeColumnsItem>().Select(item => grid_.Columns[item.columnName]).ToList());
+			ApplyViewportColumns();
 		}
 
 		// Puts these columns first, in this order. Mono's grid puts a column moved onto the index of

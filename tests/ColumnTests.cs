@@ -111,6 +111,19 @@ public class ColumnTests
 		Move(palette, "Color", 5);
 		Host.Run("LAYERPALETTE");
 		Assert.Equal(shown, Shown(palette));
+
+		Host.Answer(dialog =>		// hide VP Freeze: it stays hidden through model space and the profile
+		{
+			((CustomizeColumnsDialog)dialog).LayerColumnListView.Items.Cast<CustomizeColumnsItem>().Single(i => i.columnName == "ViewportVisibilityCurrent").Checked = false;
+			return DialogResult.OK;
+		});
+		palette.CustomizeColumns();
+		shown = Shown(palette);
+		Host.Run("TILEMODE 1", "LAYERCLOSE", "LAYERPALETTE");
+		Assert.DoesNotContain("ViewportColor", Shown(palette));
+		Host.Run("TILEMODE 0", "LAYERCLOSE", "LAYERPALETTE");
+		Assert.Equal(shown, Shown(palette));
+		Assert.DoesNotContain("ViewportVisibilityCurrent", shown);
 		Assert.Equal(150, palette.Grid.Columns["Description"].Width);
 	}
 
