@@ -89,6 +89,9 @@ namespace Autodesk.AutoCAD.LayerManager
 				return bNullA == bNullB ? 0 : (bNullA ? -1 : 1);
 			if (a.GetType() == b.GetType() && a is IComparable && !(a is string))
 				return ((IComparable)a).CompareTo(b);
+			long nA, nB;		// numbers given as text, such as transparencies
+			if (long.TryParse(a.ToString(), out nA) && long.TryParse(b.ToString(), out nB))
+				return nA.CompareTo(nB);
 			return string.Compare(a.ToString(), b.ToString(), StringComparison.OrdinalIgnoreCase);
 		}
 		#endregion

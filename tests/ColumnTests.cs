@@ -89,6 +89,8 @@ public class ColumnTests
 		Assert.Equal("Windows", Host.Names(palette)[2]);
 		palette.Grid.Sort(palette.Grid.Columns["Color"], ListSortDirection.Ascending);
 		Assert.Equal("Walls", Host.Names(palette)[2]);		// red: 1
+		palette.Grid.Sort(palette.Grid.Columns["Transparency"], ListSortDirection.Descending);
+		Assert.Equal(new[] { "Walls and doors", "Unused", "Hatch", "Centerlines", "Text" }, Host.Names(palette).Take(5));
 	}
 
 	[Fact]
