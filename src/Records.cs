@@ -68,7 +68,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		internal override void Set(string property, object value)
 		{
 			string name = value as string;
-			if (property == "Name" && !string.IsNullOrWhiteSpace(name) && null == mgr_.FindFilter(name))
+			if (property == "Name" && !string.IsNullOrWhiteSpace(name) && null == mgr_.FindFilter(name.Trim()))
 				proxy_.Name = name.Trim();
 		}
 	}

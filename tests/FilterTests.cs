@@ -55,6 +55,7 @@ public class FilterTests
 		Assert.NotNull(LayerViewManager.FindFilterWorker("Spare", AcadApp.DocumentManager.MdiActiveDocument.Database.LayerFilters.Root));
 		Assert.NotNull(palette.LayerViewManager.FindFilter("spare"));
 		Host.Row(palette, "Spare").Name = "Walls and doors";		// taken: refused
+		Host.Row(palette, "Spare").Name = "Walls and doors ";		// also with a space to trim
 		Assert.Equal("Spare", Host.Row(palette, "Spare").Name);
 	}
 
