@@ -244,8 +244,9 @@ namespace Autodesk.AutoCAD.LayerManager
 
 		private static string CommandText(object value)
 		{
-			if (value is Autodesk.AutoCAD.Colors.Color)
-				return ((Autodesk.AutoCAD.Colors.Color)value).ColorIndex.ToString();
+			Autodesk.AutoCAD.Colors.Color color = value as Autodesk.AutoCAD.Colors.Color;
+			if (null != color)
+				return color.IsByColor ? "TRUECOLOR " + color.Red + "," + color.Green + "," + color.Blue : color.ColorIndex.ToString();
 			if (value is Autodesk.AutoCAD.DatabaseServices.LineWeight)
 				return lineWeightConverter_.ConvertToInvariantString(value).Replace(" mm", "");
 			string text = Convert.ToString(value);

@@ -45,7 +45,8 @@ public class GridTests
 		(string column, string input, string line)[] edits = {
 			("Color", "5", "-LAYER COLOR 5 \"Walls\""), ("LinetypeName", "HIDDEN", "-LAYER LTYPE \"HIDDEN\" \"Walls\""),
 			("LineWeight", "0.35 mm", "-LAYER LWEIGHT 0.35 \"Walls\""), ("Transparency", "30", "-LAYER TRANSPARENCY 30 \"Walls\""),
-			("PlotStyleName", "Screening 50%", "-LAYER PSTYLE \"Screening 50%\" \"Walls\"") };
+			("PlotStyleName", "Screening 50%", "-LAYER PSTYLE \"Screening 50%\" \"Walls\""),
+			("Color", "255,128,0", "-LAYER COLOR TRUECOLOR 255,128,0 \"Walls\"") };
 		foreach (var edit in edits)
 		{
 			Host.Answer(dialog => { dialog.Controls.OfType<ComboBox>().Single().Text = edit.input; return DialogResult.OK; });

@@ -272,16 +272,24 @@ namespace Autodesk.AutoCAD.Colors
 	{
 		private static readonly string[] names_ = { "black", "red", "yellow", "green", "cyan", "blue", "magenta", "white" };
 
-		private Color(ColorMethod method, short index) { ColorMethod = method; ColorIndex = index; }
+		private readonly int rgb_;
+
+		private Color(ColorMethod method, short index, int rgb = 0) { ColorMethod = method; ColorIndex = index; rgb_ = rgb; }
 
 		public static Color FromColorIndex(ColorMethod method, short index) { return new Color(method, index); }
+		public static Color FromRgb(byte red, byte green, byte blue) { return new Color(ColorMethod.ByColor, 0, red << 16 | green << 8 | blue); }
 		public ColorMethod ColorMethod { get; }
 		public short ColorIndex { get; }
+		public bool IsByColor => ColorMethod == ColorMethod.ByColor;
+		public byte Red => (byte)(rgb_ >> 16);
+		public byte Green => (byte)(rgb_ >> 8);
+		public byte Blue => (byte)rgb_;
 
 		public int CompareTo(object obj)
 		{
 			Color other = (Color)obj;
-			return ColorMethod != other.ColorMethod ? ColorMethod.CompareTo(other.ColorMethod) : ColorIndex.CompareTo(other.ColorIndex);
+			return ColorMethod != other.ColorMethod ? ColorMethod.CompareTo(other.ColorMethod)
+				: ColorIndex != other.ColorIndex ? ColorIndex.CompareTo(other.ColorIndex) : rgb_.CompareTo(other.rgb_);
 		}
 
 		public override bool Equals(object obj) { return obj is Color && CompareTo(obj) == 0; }
@@ -291,6 +299,8 @@ namespace Autodesk.AutoCAD.Colors
 		{
 			if (ColorMethod == ColorMethod.ByLayer || ColorMethod == ColorMethod.ByBlock)
 				return ColorMethod.ToString();
+			if (IsByColor)
+				return Red + "," + Green + "," + Blue;
 			return ColorIndex > 0 && ColorIndex < names_.Length ? names_[ColorIndex] : ColorIndex.ToString();
 		}
 	}

@@ -177,14 +177,20 @@ namespace Autodesk.AutoCAD.Windows
 		[Flags]
 		public enum ColorTabs { ACITab = 1, TrueColorTab = 2, ColorBookTab = 4 }
 
-		public ColorDialog() : base("Select Color (index 1-255)") { }
+		public ColorDialog() : base("Select Color (index 1-255, or red,green,blue)") { }
 		public void SetDialogTabs(ColorTabs tabs) { }
-		protected override bool IsValid => short.TryParse(input_.Text, out short index) && index >= 1 && index <= 255;
+		private string[] Rgb => input_.Text.Split(',');
+		protected override bool IsValid => short.TryParse(input_.Text, out short index) && index >= 1 && index <= 255
+			|| 3 == Rgb.Length && Rgb.All(c => byte.TryParse(c, out byte b));
 
 		public Colors.Color Color
 		{
-			get { return Colors.Color.FromColorIndex(Colors.ColorMethod.ByAci, short.Parse(input_.Text)); }
-			set { input_.Text = value.ColorIndex.ToString(); }
+			get
+			{
+				return 3 == Rgb.Length ? Colors.Color.FromRgb(byte.Parse(Rgb[0]), byte.Parse(Rgb[1]), byte.Parse(Rgb[2]))
+					: Colors.Color.FromColorIndex(Colors.ColorMethod.ByAci, short.Parse(input_.Text));
+			}
+			set { input_.Text = value.IsByColor ? value.ToString() : value.ColorIndex.ToString(); }
 		}
 	}
 
