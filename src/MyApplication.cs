@@ -47,7 +47,7 @@ namespace Autodesk.AutoCAD.LayerManager
 				new EventHandler(quitWillStart);
 
 			Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-			if (PersistenceStart(false))
+			if (null != doc && PersistenceStart(false))
 				doc.SendStringToExecute("layer\n", true, false, true);
 
 			try
