@@ -21,12 +21,12 @@ namespace Autodesk.AutoCAD.LayerManager
 
         ColumnItem[] columnItems_;
         int columnCount_;
-        const int MAX_CLOUMN = 32;
+        const int MAX_COLUMN = 32;
         public void SaveColumns(DataGridViewColumnCollection columns)
         {
             columnCount_ = columns.Count;
             if (null == columnItems_)
-                columnItems_ = new ColumnItem[MAX_CLOUMN];
+                columnItems_ = new ColumnItem[MAX_COLUMN];
 
             foreach (DataGridViewColumn dc in columns)
             {

@@ -43,13 +43,13 @@ namespace Autodesk.AutoCAD.LayerManager
                 out this.rbCurLayer_);
 
 
-            LayeManagerControl_Load(null, null);
+            LayerManagerControl_Load(null, null);
 
             // Add the handler to persist the data when the doc closes.
             Application.BeginQuit += new BeginQuitEventHandler(Application_BeginQuit);
 
             // Add close (and unload) & load handler
-            layerManagerControl_.Load += new EventHandler(LayeManagerControl_Load);
+            layerManagerControl_.Load += new EventHandler(LayerManagerControl_Load);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace Autodesk.AutoCAD.LayerManager
         /// <summary>
         /// Handles the control load
         /// </summary>
-        private void LayeManagerControl_Load(object sender, EventArgs e)
+        private void LayerManagerControl_Load(object sender, EventArgs e)
         {
             // Handle any first time item(s)
 
@@ -203,7 +203,7 @@ namespace Autodesk.AutoCAD.LayerManager
         }
 
         // Unused
-        private static RibbonLayerManagerControl RibbonContrl
+        private static RibbonLayerManagerControl RibbonControl
         {
             get
             {
