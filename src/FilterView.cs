@@ -12,17 +12,17 @@ internal class FilterView : ITypedList, IBindingList
 {
 	public FilterView(LayerViewManager mgr) { mgr_ = mgr; }
 
-	public bool IsReadOnly => ((IList)impl_).IsReadOnly;
+	public bool IsReadOnly => impl_.IsReadOnly;
 
 	[SuppressMessage("Microsoft.Usage", "CA2232:MarkWindowsFormsEntryPointsWithStaThread"
 		, Justification="This method just implements an interface's setter with no meaning."
 		)]
-	public object this[int index] { get { return ((IList)impl_)[index]; }
+	public object this[int index] { get { return impl_[index]; }
 									set {} }
 
 	public void RemoveAt(int index)
 	{
-		if (PendingItem == ((IList)impl_)[index])
+		if (PendingItem == impl_[index])
 		{ PendingItem = null; }
 		
 		impl_.RemoveAt(index);
@@ -77,9 +77,9 @@ internal class FilterView : ITypedList, IBindingList
 		return index;
 	}
 
-	public bool IsFixedSize => ((IList)impl_).IsFixedSize;
+	public bool IsFixedSize => impl_.IsFixedSize;
 
-	public bool IsSynchronized => ((ICollection)impl_).IsSynchronized;
+	public bool IsSynchronized => impl_.IsSynchronized;
 
 	public int Count => impl_.Count;
 

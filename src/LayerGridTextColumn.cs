@@ -37,7 +37,7 @@ namespace Autodesk.AutoCAD.LayerManager
 			renameTimer_.Stop();
 			if (DataGridView.CurrentRowIndex == delayedRowNum_ && DataGridView.CurrentColumnIndex == Index)
 			{
-				((DataGridView)DataGridView).BeginEdit(false);
+				DataGridView.BeginEdit(false);
 			}
 
 			delayedSource_ = null;
@@ -81,7 +81,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		{
 			base.EditingControlShowing();
 
-			textEditor_ = ((DataGridView as LayerGrid).EditingControl as LayerGridTextBox);
+			textEditor_ = DataGridView.EditingControl as LayerGridTextBox;
 
 			if (CurrentValue is string)
 			{

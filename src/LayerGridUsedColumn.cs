@@ -21,7 +21,7 @@ namespace Autodesk.AutoCAD.LayerManager
 
         private void mgr_CurrentLayerChanged(object sender, LayerViewManager.CurrentItemChangedEventArgs e)
         {
-            ((DataGridView)DataGridView).InvalidateColumn(this.Index);
+            DataGridView.InvalidateColumn(this.Index);
         }
 
         public override void PaintForeground(Graphics g, Rectangle bounds, CurrencyManager source, int rowNum, Brush foreBrush)

@@ -34,7 +34,7 @@ namespace Autodesk.AutoCAD.LayerManager
 
 			ResourceManager obj = new ResourceManager(
 				typeof(MainForm));
-			String s = (string)obj.GetString(
+			String s = obj.GetString(
 				"panSplitArea_.AccessibleDescription",
 				new CultureInfo(SystemObjects.DynamicLinker.ProductLcid, true)
 				);

@@ -135,7 +135,7 @@ namespace Autodesk.AutoCAD.LayerManager
 
         private void Application_BeginQuit(object sender, BeginQuitEventArgs e)
         {
-            if (layerManagerControl_ != null && !((Control)layerManagerControl_).IsDisposed)
+            if (layerManagerControl_ != null && !layerManagerControl_.IsDisposed)
             {
 
                 if (!bNeverLoaded)
@@ -147,7 +147,7 @@ namespace Autodesk.AutoCAD.LayerManager
                     Persistence(true);
                 }
 
-                ((System.ComponentModel.Component)layerManagerControl_).Dispose();
+                layerManagerControl_.Dispose();
                 layerManagerControl_ = null;
             }
 
