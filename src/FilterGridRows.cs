@@ -24,8 +24,8 @@ namespace Autodesk.AutoCAD.LayerManager
 
         Timer droppedDownTimer = new Timer();
 
-        public FilterGridIconColumn (ImageList icons, string dataPropertyName, string headerText, LayerPropertyPainter view) 
-            : base (headerText, dataPropertyName, view) 
+        public FilterGridIconColumn (ImageList icons, string dataPropertyName, string headerText, LayerPropertyPainter painter) 
+            : base (headerText, dataPropertyName, painter) 
         {
             CellTemplate = new FilterGridIconCell();
             droppedDownTimer.Interval = 100;
@@ -130,8 +130,8 @@ namespace Autodesk.AutoCAD.LayerManager
     }
     class FilterGridStatusColumn : FilterGridIconColumn
     {
-        public FilterGridStatusColumn (ImageList icons, string dataPropertyName, string headerText, LayerPropertyPainter view) 
-            : base (icons, dataPropertyName, headerText, view) 
+        public FilterGridStatusColumn (ImageList icons, string dataPropertyName, string headerText, LayerPropertyPainter painter) 
+            : base (icons, dataPropertyName, headerText, painter) 
         {}
         protected override void AddEditorItems ()
         {

@@ -26,7 +26,7 @@ namespace Autodesk.AutoCAD.LayerManager
 		}
 
 		private Timer renameTimer_ = new Timer();
-		internal LayerGridTextColumn(LayerViewManager mgr, string dataPropertyName, string headerText, LayerPropertyPainter view) : base(mgr, dataPropertyName, headerText, view, null)
+		internal LayerGridTextColumn(LayerViewManager mgr, string dataPropertyName, string headerText, LayerPropertyPainter painter) : base(mgr, dataPropertyName, headerText, painter, null)
 		{
 			CellTemplate = new LayerGridTextCell(mgr);
 			renameTimer_.Tick += new EventHandler(renameTimer_Tick);

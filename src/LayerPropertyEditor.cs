@@ -178,11 +178,11 @@ namespace Autodesk.AutoCAD.LayerManager
 			try { cur = System.Convert.ToUInt32(valueBeingEdited); }
 			catch { }
 
-			LayerTransparencyDialog licd = new LayerTransparencyDialog();
-			licd.Percent = cur;
-			if (licd.ShowDialog() == DialogResult.OK)
+			LayerTransparencyDialog td = new LayerTransparencyDialog();
+			td.Percent = cur;
+			if (td.ShowDialog() == DialogResult.OK)
 			{
-				valueBeingEdited = System.Convert.ToString(licd.Percent);
+				valueBeingEdited = System.Convert.ToString(td.Percent);
 				return true;
 			}
 			return false;
