@@ -225,10 +225,8 @@ namespace Autodesk.AutoCAD.LayerManager
         {
             try
             {
-                string assembly1 = "Microsoft.Win32.SystemEvents";
-                string assembly2 = "System.Numerics.Vectors";
-                Assembly.Load(assembly1);
-                Assembly.Load(assembly2);
+                Assembly.Load("Microsoft.Win32.SystemEvents");
+                Assembly.Load("System.Numerics.Vectors");
                 return true;
             }
             catch (System.Exception)

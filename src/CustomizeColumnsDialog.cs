@@ -226,7 +226,7 @@ namespace Autodesk.AutoCAD.LayerManager
 			// 
 			resources.ApplyResources(this.Button_SelectAll, "Button_SelectAll");
 			this.Button_SelectAll.Name = "Button_SelectAll";
-			this.Button_SelectAll.UseVisualStyleBackColor = true; ;
+			this.Button_SelectAll.UseVisualStyleBackColor = true;
 			this.Button_SelectAll.Click += new System.EventHandler(this.SelectAll_OnClick);
 			// 
 			// Button_ClearAll

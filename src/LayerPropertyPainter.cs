@@ -124,7 +124,7 @@ namespace Autodesk.AutoCAD.LayerManager
 
 			// In most cases the val will be the same as the StatusType enum return,
 			// but lock is a bool and requires more attention.
-			if (val.GetType() == (new bool()).GetType())
+			if (val is bool)
 			{
 				bool lock_status = (bool)val;
 				if (lock_status)
